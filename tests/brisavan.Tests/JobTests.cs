@@ -181,7 +181,9 @@ namespace brisavan.Tests
             Assert.Equal(Head, lines[0]);
             Assert.All(lines.Skip(1).Take(3), l => Assert.StartsWith(type, l));
             Assert.Equal(Tail, lines[4]);
-            Assert.Equal(new[] { 32, 32, 16 }, lines.Skip(1).Take(3).Select(l => Convert.FromHexString(l.Substring(2, 2))[0] - (type[1] - '0' + 2)));
+            // data bytes per record: count less the address and the checksum
+            int addrLen = type[1] - '0' + 1;
+            Assert.Equal(new[] { 32, 32, 16 }, lines.Skip(1).Take(3).Select(l => Convert.ToInt32(l.Substring(2, 2), 16) - addrLen - 1));
             Dictionary<uint, byte> image = ReadS19("out.s19");
             Assert.Equal(Enumerable.Range(0x1000, 0x50).Select(a => (uint)a), image.Keys);
             Assert.Equal(new byte[] { 0xFF, 7, 8, 0xFF }, Bytes(image, 0x1047, 4));
