@@ -41,10 +41,16 @@ namespace brisavan.Tests
             Directory.Delete(dir, true);
         }
 
+        // address bytes of an S1/S2/S3 record: 2/3/4
+        private static int AddrLen(string type)
+        {
+            return type[1] - '0' + 1;
+        }
+
         // one S-record line with its checksum
         private static string Rec(string type, uint addr, params byte[] data)
         {
-            int addrLen = type == "S1" ? 2 : type == "S2" ? 3 : 4;
+            int addrLen = AddrLen(type);
             List<byte> body = new List<byte> { (byte)(data.Length + addrLen + 1) };
             for (int i = addrLen - 1; i >= 0; i--)
                 body.Add((byte)(addr >> (8 * i)));
@@ -86,7 +92,7 @@ namespace brisavan.Tests
             foreach (string line in File.ReadAllLines(file).Where(l => "123".Contains(l[1])))
             {
                 byte[] body = Convert.FromHexString(line.Substring(2));
-                int addrLen = line[1] - '0' + 1;
+                int addrLen = AddrLen(line);
                 Assert.Equal(body.Length - 1, body[0]);
                 Assert.Equal(0xFF, body.Sum(b => b) & 0xFF);
                 uint addr = body.Skip(1).Take(addrLen).Aggregate(0u, (a, b) => a << 8 | b);
@@ -182,8 +188,7 @@ namespace brisavan.Tests
             Assert.All(lines.Skip(1).Take(3), l => Assert.StartsWith(type, l));
             Assert.Equal(Tail, lines[4]);
             // data bytes per record: count less the address and the checksum
-            int addrLen = type[1] - '0' + 1;
-            Assert.Equal(new[] { 32, 32, 16 }, lines.Skip(1).Take(3).Select(l => Convert.ToInt32(l.Substring(2, 2), 16) - addrLen - 1));
+            Assert.Equal(new[] { 32, 32, 16 }, lines.Skip(1).Take(3).Select(l => Convert.ToInt32(l.Substring(2, 2), 16) - AddrLen(type) - 1));
             Dictionary<uint, byte> image = ReadS19("out.s19");
             Assert.Equal(Enumerable.Range(0x1000, 0x50).Select(a => (uint)a), image.Keys);
             Assert.Equal(new byte[] { 0xFF, 7, 8, 0xFF }, Bytes(image, 0x1047, 4));
