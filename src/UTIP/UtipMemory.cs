@@ -402,7 +402,6 @@ namespace ReProgrammingTool.UTIP
                 }
                 this.WriteByteInMemory(infoAddr + 8, KEY);
                 errLog = "";
-                return true;
 
             }
 
@@ -866,7 +865,7 @@ namespace ReProgrammingTool.UTIP
 
             foreach (var item in material)
             {
-                byte[] arr = this.ReadListInMemory(item.BeginAddress, (int)(item.EndAddress - item.BeginAddress + 1));
+                byte[] arr = Enumerable.Range(0, (int)(item.EndAddress - item.BeginAddress + 1)).Select(i => this.ReadByteInMemory(item.BeginAddress + (uint)i)).ToArray();
                 this.writeS19File(f, item.BeginAddress, item.EndAddress, arr, opt);
             }
 
@@ -1012,7 +1011,7 @@ namespace ReProgrammingTool.UTIP
                     this.writeHexFileAddr(f, base_addr);
                     currentBase = base_addr;
                 }
-                byte[] arr = this.ReadListInMemory(item.BeginAddress, (int)(item.EndAddress - item.BeginAddress + 1));
+                byte[] arr = Enumerable.Range(0, (int)(item.EndAddress - item.BeginAddress + 1)).Select(i => this.ReadByteInMemory(item.BeginAddress + (uint)i)).ToArray();
                 this.writeHexFile(f, item.BeginAddress, item.EndAddress, arr, opt);
             }
 

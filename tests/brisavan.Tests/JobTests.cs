@@ -128,13 +128,16 @@ namespace brisavan.Tests
         public void Encrypt_XorsNamedRange_WritesKey_RefusesEncryptedImage(string endian, string range)
         {
             WriteS19("app.s19", Rec("S1", 0x1000, 1, 2, 3, 4, 5),
-                Rec("S1", 0x1080, Convert.FromHexString(range + "00")));
-            string ini = BaseIni + "ENCRYPT (0x5A, 0x1080, '" + endian + "')\n";
+                Rec("S1", 0x1080, Convert.FromHexString(range + "00")),
+                Rec("S1", 0x1090, Convert.FromHexString(range + "00")));
+            string ini = BaseIni + "ENCRYPT (0x5A, 0x1080, '" + endian + "')\n" +
+                "ENCRYPT (0x0F, 0x1090, '" + endian + "')\n";
 
             Assert.Equal("UTIP_SUCCESS", Run(ini));
             Dictionary<uint, byte> image = ReadS19("out.s19");
-            Assert.Equal(new byte[] { 0x5B, 0x58, 0x59, 0x5E, 5 }, Bytes(image, 0x1000, 5));
+            Assert.Equal(new byte[] { 0x54, 0x57, 0x56, 0x51, 5 }, Bytes(image, 0x1000, 5));
             Assert.Equal(0x5A, image[0x1088]);
+            Assert.Equal(0x0F, image[0x1098]);
 
             Assert.Equal("UTIP_FAIL 7", Run(ini.Replace("LOAD app.s19", "LOAD out.s19")));
         }
@@ -177,19 +180,21 @@ namespace brisavan.Tests
         public void SaveMoto_WritesRecordsOfFormatBetweenHeadAndTail(string format, string type)
         {
             WriteS19("app.s19", Rec("S1", 0x1048, 7, 8));
-            string result = Run(BaseIni.Replace("MOTO16 -r=all", format + " -r=hi, lo") +
+            // a file name holding keywords, a dash and a space; sections merged over two INIT areas
+            string result = Run(BaseIni.Replace("'out.s19' MOTO16 -r=all", "'Downloads/init-v2 save.s19' " + format + " -r=hi, lo")
+                .Replace("INIT -r=0x1000-0x10FF", "INIT -r=0x1000-0x101F\nINIT -r=0x1020-0x10FF") +
                 "SECTION 'lo' -r=0x1000-0x101F\n" +
                 "SECTION 'hi' -r=0x1020-0x104F\n");
 
             Assert.Equal("UTIP_SUCCESS", result);
-            string[] lines = File.ReadAllLines("out.s19");
+            string[] lines = File.ReadAllLines("Downloads/init-v2 save.s19");
             Assert.Equal(5, lines.Length);
             Assert.Equal(Head, lines[0]);
             Assert.All(lines.Skip(1).Take(3), l => Assert.StartsWith(type, l));
             Assert.Equal(Tail, lines[4]);
             // data bytes per record: count less the address and the checksum
             Assert.Equal(new[] { 32, 32, 16 }, lines.Skip(1).Take(3).Select(l => Convert.ToInt32(l.Substring(2, 2), 16) - AddrLen(type) - 1));
-            Dictionary<uint, byte> image = ReadS19("out.s19");
+            Dictionary<uint, byte> image = ReadS19("Downloads/init-v2 save.s19");
             Assert.Equal(Enumerable.Range(0x1000, 0x50).Select(a => (uint)a), image.Keys);
             Assert.Equal(new byte[] { 0xFF, 7, 8, 0xFF }, Bytes(image, 0x1047, 4));
         }
@@ -199,7 +204,8 @@ namespace brisavan.Tests
         {
             WriteS19("app.s19", Rec("S1", 0xFFFE, 1, 2), Rec("S2", 0x10000, 3, 4));
             string result = Run(
-                "INIT -r=0xFFF0-0x1000F\n" +
+                "INIT -r=0xFFF0-0xFFF7\n" +
+                "INIT -r=0xFFF8-0x1000F\n" +
                 "LOAD app.s19\n" +
                 "FILL skip -r=0xFFF0-0xFFF1 -op=0xFF\n" +
                 "SECTION 'all' -r=0xFFF0-0x1000F\n" +
@@ -265,10 +271,11 @@ namespace brisavan.Tests
             config.CleanUnnecessaryData();
             Assert.Equal(loaded, JsonSerializer.Serialize(config, options));
 
+            config.ListCRCData.Add(new ConfigurationUTIP.CRCData { SECTION = "num", InitAddress = "", WriteAddress = "0x10E0", Endian = "M", DefaultValue = "0x1234" });
             config.Save("copy.ini");
             ConfigurationUTIP copy = new ConfigurationUTIP();
             copy.Load("copy.ini");
-            Assert.Equal(loaded, JsonSerializer.Serialize(copy, options));
+            Assert.Equal(JsonSerializer.Serialize(config, options), JsonSerializer.Serialize(copy, options));
         }
     }
 }

@@ -266,7 +266,7 @@ namespace ReProgrammingTool.UTIP
                     if ((line != "") && (line[0] != '#'))   //不是空行 且不是註解行
                     {
                         #region 檢查此行是/否 有init
-                        if (line.ToLower().Contains("init"))
+                        if (line.TrimStart().ToLower().StartsWith("init"))
                         {
                             string[] seperators = { "-r", "-op", "-", " ", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
@@ -275,14 +275,14 @@ namespace ReProgrammingTool.UTIP
                         #endregion
 
                         #region 檢查此行是/否 有load
-                        if (line.ToLower().Contains("load"))
+                        if (line.TrimStart().ToLower().StartsWith("load"))
                         {
                             InputImgPath = line.Substring(5);
                         }
                         #endregion
 
                         #region 檢查此行是/否 有fill
-                        if (line.ToLower().Contains("fill"))
+                        if (line.TrimStart().ToLower().StartsWith("fill"))
                         {
                             string[] seperators = { "-r", "-op", "-", " ", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
@@ -295,7 +295,7 @@ namespace ReProgrammingTool.UTIP
                         #endregion
 
                         #region 檢查此行是/否 有section
-                        if (line.ToLower().Contains("section"))
+                        if (line.TrimStart().ToLower().StartsWith("section"))
                         {
                             string[] seperators = { "'", "-r", "-", " ", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
@@ -304,7 +304,7 @@ namespace ReProgrammingTool.UTIP
                         #endregion
 
                         #region 檢查此行是/否 有encrypt
-                        if (line.ToLower().Contains("encrypt"))
+                        if (line.TrimStart().ToLower().StartsWith("encrypt"))
                         {
                             string[] seperators = { "(", ")", ",", " ", "\t" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
@@ -315,17 +315,18 @@ namespace ReProgrammingTool.UTIP
                         #endregion
 
                         #region 檢查此行是/否 有crcsum
-                        if (line.ToLower().Contains("crcsum"))
+                        if (line.TrimStart().ToLower().StartsWith("crcsum"))
                         {
                             string[] seperators = { " ", "-r", "-w", "-i", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
-                            ListCRCData.Add(new CRCData { SECTION = words[3], InitAddress = words[5], WriteAddress = words[4], Endian = words[2], DefaultValue = "0" });
+                            bool isDefault = words[5] == "-v";    // Save writes -v=DefaultValue for an empty InitAddress
+                            ListCRCData.Add(new CRCData { SECTION = words[3], InitAddress = isDefault ? "" : words[5], WriteAddress = words[4], Endian = words[2], DefaultValue = isDefault ? words[6] : "0" });
                         }
                         #endregion
 
 
                         #region 檢查此行是/否 有siginfocheck
-                        if (line.ToLower().Contains("siginfocheck"))
+                        if (line.TrimStart().ToLower().StartsWith("siginfocheck"))
                         {
                             string[] seperators = { "-r", "-w", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
@@ -344,10 +345,13 @@ namespace ReProgrammingTool.UTIP
                         }
                         #endregion
                         #region 檢查此行是/否 有save
-                        if (line.ToLower().Contains("save"))
+                        if (line.TrimStart().ToLower().StartsWith("save"))
                         {
                             string[] seperators = { "'", "-r", "-", " ", ",", "\t", "=" };
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
+                            string[] quoted = line.Split('\'');
+                            if (quoted.Length > 2)    // the file between the quotes may hold a dash or a space
+                                words = new[] { quoted[0].Trim(), quoted[1] }.Concat(quoted[2].Split(seperators, StringSplitOptions.RemoveEmptyEntries)).ToArray();
                             string sects = "";
                             for (int i = 3; i < words.Length; i++)
                             {
