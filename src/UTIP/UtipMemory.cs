@@ -208,8 +208,7 @@ namespace ReProgrammingTool.UTIP
                 uint addr_e = HexUtil.HexStrToUInt(item.End);
                 uint size = addr_e - addr_b + 1;
 
-                byte[] data = new byte[(int)size];
-                data = Enumerable.Repeat(MEM_INIT_VALUE, (int)size).ToArray();
+                byte[] data = Enumerable.Repeat(MEM_INIT_VALUE, (int)size).ToArray();
                 init_mem.Add(data);
 
                 PairAddr region = new PairAddr(addr_b, addr_e);
@@ -419,7 +418,6 @@ namespace ReProgrammingTool.UTIP
                 uint initAddress = HexUtil.HexStrToUInt(item.InitAddress);
                 uint writeAddress = HexUtil.HexStrToUInt(item.WriteAddress);
                 string Endian = item.Endian;
-                byte dft_val = HexUtil.HexStrToByte(item.DefaultValue);
 
 
                 int init_crc = 0;
@@ -656,7 +654,7 @@ namespace ReProgrammingTool.UTIP
             }
             catch
             {
-                this.Print(string.Format("[Error!!!]WriteByteInMemory error"));
+                this.Print("[Error!!!]WriteByteInMemory error");
             }
 
         }
@@ -693,7 +691,7 @@ namespace ReProgrammingTool.UTIP
                 }
                 catch
                 {
-                    this.Print(string.Format("[Error!!!]WriteListInMemory error"));
+                    this.Print("[Error!!!]WriteListInMemory error");
                     break;
                 }
 
@@ -960,7 +958,7 @@ namespace ReProgrammingTool.UTIP
                     else
                     {
                         dataHex.Append(HexUtil.hexChar[dbyte >> 4]);
-                        dataHex.Append(HexUtil.hexChar[(int)(dbyte & 0x0f)]);
+                        dataHex.Append(HexUtil.hexChar[dbyte & 0x0f]);
                     }
                 }
 
@@ -1028,17 +1026,17 @@ namespace ReProgrammingTool.UTIP
 
             string addrStr = "0000";
             string hex = ":";
-            byte numByte = (byte)2;
+            byte numByte = 2;
             string numByteStr = HexUtil.UIntToHexStr(numByte);
-            byte record = (byte)4;
+            byte record = 4;
             string recordStr = HexUtil.UIntToHexStr(record);
 
 
 
             List<byte> csbyte = new List<byte>();
 
-            csbyte.Add((byte)(numByte));
-            csbyte.Add((byte)(record));
+            csbyte.Add(numByte);
+            csbyte.Add(record);
             csbyte.Add(b[0]);
             csbyte.Add(b[1]);
 
@@ -1056,7 +1054,7 @@ namespace ReProgrammingTool.UTIP
                 else
                 {
                     dataHex.Append(HexUtil.hexChar[item >> 4]);
-                    dataHex.Append(HexUtil.hexChar[(int)(item & 0x0f)]);
+                    dataHex.Append(HexUtil.hexChar[item & 0x0f]);
                 }
             }
 
@@ -1095,17 +1093,13 @@ namespace ReProgrammingTool.UTIP
 
                 byte len = 0;
 
-                byte cc = 0;
-
                 if (i + 32 >= data.Length)
                 {
                     len = (byte)(data.Length - i);
-                    cc = (byte)(data.Length - i);
                 }
                 else
                 {
                     len = 32;
-                    cc = 32;
                 }
 
 
@@ -1126,7 +1120,7 @@ namespace ReProgrammingTool.UTIP
 
                 StringBuilder dataHex = new StringBuilder();
 
-                for (int k = i; k < i + cc; k++)
+                for (int k = i; k < i + len; k++)
                 {
                     byte dbyte = data[k];
                     csbyte.Add(dbyte);
@@ -1139,7 +1133,7 @@ namespace ReProgrammingTool.UTIP
                     else
                     {
                         dataHex.Append(HexUtil.hexChar[dbyte >> 4]);
-                        dataHex.Append(HexUtil.hexChar[(int)(dbyte & 0x0f)]);
+                        dataHex.Append(HexUtil.hexChar[dbyte & 0x0f]);
                     }
                 }
 
