@@ -296,7 +296,7 @@ namespace ReProgrammingTool.UTIP
         {
             foreach (var item in configUTIP.ListFILLData)
             {
-                if (item.Operation != "skip" && item.Operation != "overwrite")
+                if (item.Operation != Utip_Define.Operation_SKIP && item.Operation != Utip_Define.Operation_OVERWRITE)
                 {
                     errLog = "Not suitable Fill Operation - skip,overwrite are available";
                     return false;
@@ -304,9 +304,9 @@ namespace ReProgrammingTool.UTIP
 
                 string operation;
                 if (isSkip == true)
-                    operation = "skip";
+                    operation = Utip_Define.Operation_SKIP;
                 else
-                    operation = "overwrite";
+                    operation = Utip_Define.Operation_OVERWRITE;
 
                 if (item.Operation != operation)
                     continue;

@@ -288,7 +288,7 @@ namespace ReProgrammingTool.UTIP
                             string[] words = line.Split(seperators, StringSplitOptions.RemoveEmptyEntries);
                             if (words[1] == "overview")
                             {
-                                words[1] = "overwrite";
+                                words[1] = Utip_Define.Operation_OVERWRITE;
                             }
                             ListFILLData.Add(new FILLData { Begin = words[2], End = words[3], Operation = words[1], Parameter = words[4] });
                         }
