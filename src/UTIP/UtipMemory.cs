@@ -533,15 +533,15 @@ namespace ReProgrammingTool.UTIP
 
 
 
-        private List<PairAddr> MergeCover(List<PairAddr> converd)
+        private List<PairAddr> MergeCover(List<PairAddr> covered)
         {
 
             List<PairAddr> outsection = new List<PairAddr>();
 
             UInt32 temp = 0;
-            converd.Sort(PairAddr.Compare);
+            covered.Sort(PairAddr.Compare);
 
-            foreach (var k in converd)
+            foreach (var k in covered)
             {
                 if (outsection.Count() == 0)
                 {

@@ -209,7 +209,7 @@ namespace ReProgrammingTool.UTIP
             }
             #endregion
 
-            #region cleanEXECRE_ADDRESS
+            #region cleanSIGINFO
             for (int i = 0; i < ListSIGINFOData.Count(); )
             {
                 if (string.IsNullOrEmpty(ListSIGINFOData[i].StartAddress) || (string.IsNullOrEmpty(ListSIGINFOData[i].EndAddress)))
